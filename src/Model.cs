@@ -150,9 +150,9 @@ namespace AppUpdate
 					{
 						event1.setRepetition(valRepetition.year1);
 					}
-					if (event1.getNotification() > valNotification.Never)
+					if (event1.getNotification() > valNotification.month1)
 					{  
-						event1.setNotification(valNotification.Never);
+						event1.setNotification(valNotification.month1);
 					}
 
 					event1.SetStatus(Event.EditStatus.EVENT_OLD);
@@ -597,7 +597,7 @@ namespace AppUpdate
 				Event event1 = (Event)m_array[index];
 				if (event1.Id == a_id)
 				{
-					return event1.GetNotifyDone(a_id.Substring(10));
+					return event1.GetNotifyDone(getMachineId());
 				}
 			}
 			return false;

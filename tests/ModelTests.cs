@@ -76,12 +76,27 @@ namespace AppUpdate.Tests
 		}
 
 		[Fact]
-		public void ReminderIsDueWithinItsTimeBeforeTheEvent()
+		public void ReminderIsDueWithinItsTimeAndStaysDoneAfterReload()
 		{
 			Model model = Load();
-			Assert.True( model.CheckNotification( NewEvent( model, "due", DateTime.Now.AddHours( 12 ), valRepetition.Never, valNotification.day1, 0 ) ) );
-			Assert.False( model.CheckNotification( NewEvent( model, "early", DateTime.Now.AddDays( 2 ), valRepetition.Never, valNotification.day1, 0 ) ) );
-			Assert.False( model.CheckNotification( NewEvent( model, "past", DateTime.Now.AddHours( -1 ), valRepetition.Never, valNotification.day1, 0 ) ) );
+			Event due = NewEvent( model, "due", DateTime.Now.AddHours( 12 ), valRepetition.Never, valNotification.day1, 0 );
+			Event early = NewEvent( model, "early", DateTime.Now.AddDays( 2 ), valRepetition.Never, valNotification.day1, 0 );
+			Event past = NewEvent( model, "past", DateTime.Now.AddHours( -1 ), valRepetition.Never, valNotification.day1, 0 );
+			Assert.True( model.CheckNotification( due ) );
+			Assert.False( model.CheckNotification( early ) );
+			Assert.False( model.CheckNotification( past ) );
+
+			model.EventAdd( due, true );
+			model.EventAdd( early, true );
+			model.SetNotifyDone( due.Id );
+			Assert.True( model.GetNotifyDone( due.Id ) );
+			Assert.False( model.GetNotifyDone( early.Id ) );
+			model.SerilizeOut();
+
+			Model loaded = Load();
+			Assert.Equal( valNotification.day1, loaded.EventGet( due.Id ).getNotification() );
+			Assert.True( loaded.GetNotifyDone( due.Id ) );
+			Assert.False( loaded.GetNotifyDone( early.Id ) );
 		}
 	}
 }
