@@ -68,7 +68,7 @@ namespace AppUpdate
 			m_timer.Start();
 		}
 
-		private void FillCombo( ComboBox a_combo, Type a_enum, string a_label, int a_top )
+		private static void FillCombo( ComboBox a_combo, Type a_enum, string a_label, int a_top )
 		{
 			a_combo.DropDownStyle = ComboBoxStyle.DropDownList;
 			a_combo.DisplayMember = "Str";
