@@ -31,6 +31,13 @@ namespace AppUpdate.Tests
 			return model;
 		}
 
+		internal static Event NewEvent( Model a_model, string a_descr, DateTime a_dateTime,
+			valRepetition a_repetition, valNotification a_notification, decimal a_age )
+		{
+			return new Event( a_model.getNewId(), a_descr, a_dateTime, a_repetition, a_notification,
+				valEventType.Normal, false, a_age );
+		}
+
 		public void Dispose()
 		{
 			Directory.Delete( m_folder, true );

@@ -14,10 +14,8 @@ namespace AppUpdate.Tests
 		public void WindowListsSavedCalendarAndAddsEditsAndDeletes()
 		{
 			Model model = Load();
-			model.EventAdd( new Event( model.getNewId(), "later", DateTime.Now.AddDays( 20 ), valRepetition.Never,
-				valNotification.Never, valEventType.Normal, false, 0 ), false );
-			model.EventAdd( new Event( model.getNewId(), "sooner", DateTime.Now.AddDays( 2 ), valRepetition.Never,
-				valNotification.Never, valEventType.Normal, false, 0 ), false );
+			model.EventAdd( NewEvent( model, "later", DateTime.Now.AddDays( 20 ), valRepetition.Never, valNotification.Never, 0 ), false );
+			model.EventAdd( NewEvent( model, "sooner", DateTime.Now.AddDays( 2 ), valRepetition.Never, valNotification.Never, 0 ), false );
 			model.SerilizeOut();
 
 			MainForm form = new MainForm();

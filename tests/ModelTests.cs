@@ -5,13 +5,6 @@ namespace AppUpdate.Tests
 {
 	public class ModelTests : CalendarFolder
 	{
-		private static Event NewEvent( Model a_model, string a_descr, DateTime a_dateTime,
-			valRepetition a_repetition, valNotification a_notification, decimal a_age )
-		{
-			return new Event( a_model.getNewId(), a_descr, a_dateTime, a_repetition, a_notification,
-				valEventType.Normal, false, a_age );
-		}
-
 		[Fact]
 		public void AddYearlyEventAddsNextYearWithAgeOneHigher()
 		{
