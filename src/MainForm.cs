@@ -176,6 +176,8 @@ namespace AppUpdate
 		protected override void OnFormClosed( FormClosedEventArgs a_args )
 		{
 			m_model.SerilizeOut();
+			// Saved: ~Model() would save again at exit, where Console may already be gone mid-write.
+			GC.SuppressFinalize( m_model );
 			base.OnFormClosed( a_args );
 		}
 	}

@@ -155,8 +155,8 @@ namespace AppUpdate
 						event1.setNotification(valNotification.month1);
 					}
 
-					event1.SetStatus(Event.EditStatus.EVENT_OLD);
 					EventAdd(event1, false);
+					event1.SetStatus(Event.EditStatus.EVENT_OLD);
 
 					// Max ID
 					if (event1.Id.Length > 0)
@@ -223,6 +223,7 @@ namespace AppUpdate
 				// memory leak problem.
 				if (decompressionStream != null)
 					decompressionStream.Dispose();
+				destFile.Close();
 			}
 
 			sourceFile.Close();
@@ -334,7 +335,7 @@ namespace AppUpdate
 				}
 
 				// Add events until time now is reach			
-				if (a_event.getRepetition() == valRepetition.days28 || a_event.GetDateTime() > timeNow)
+				if (a_event.getRepetition() != valRepetition.days28 && a_event.GetDateTime() > timeNow)
 				{
 					reachTimeNow = true;
 				}
@@ -387,7 +388,7 @@ namespace AppUpdate
 						// Update numbers if year event
 						if (a_event.getRepetition() == valRepetition.year1)
 						{
-							eventRepeat.Age += repeatCounter;
+							eventRepeat.Age += eventdate.Year - a_event.GetDateTime().Year;
 						}
 	      
 						eventRepeat.SetDateTime(eventdate);
@@ -398,7 +399,7 @@ namespace AppUpdate
 							reachTimeNow = true;
 						}  
 					}
-					else
+					else if (isRepeating == false)
 					{
 						reachTimeNow = true;
 					}   

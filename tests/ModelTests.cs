@@ -6,7 +6,7 @@ namespace AppUpdate.Tests
 	public class ModelTests : CalendarFolder
 	{
 		[Fact]
-		public void AddYearlyEventAddsNextYearWithAgeOneHigher()
+		public void AddRepeatingEventAddsItsNextOccurrences()
 		{
 			Model model = Load();
 			DateTime date = DateTime.Now.AddMonths( -3 );
@@ -18,6 +18,20 @@ namespace AppUpdate.Tests
 			Assert.Equal( birthday.Id + "-0", repeated.Id );
 			Assert.Equal( date.AddYears( 1 ), repeated.GetDateTime() );
 			Assert.Equal( 31, repeated.Age );
+
+			// A start more than one period back still gets its next occurrence, with the years counted.
+			DateTime born = DateTime.Now.AddYears( -3 ).AddMonths( 3 );
+			Event older = NewEvent( model, "older", born, valRepetition.year1, valNotification.Never, 0 );
+			model.EventAdd( older, true );
+			Assert.Equal( born.AddYears( 3 ), model.EventGet( older.Id + "-0" ).GetDateTime() );
+			Assert.Equal( 3, model.EventGet( older.Id + "-0" ).Age );
+
+			// Every 28 days adds the next twelve.
+			DateTime start = DateTime.Now.AddDays( -3 );
+			Event interval = NewEvent( model, "interval", start, valRepetition.days28, valNotification.Never, 0 );
+			model.EventAdd( interval, true );
+			Assert.Equal( 17, model.EventCount() );
+			Assert.Equal( start.AddDays( 12 * 28 ), model.EventGet( interval.Id + "-11" ).GetDateTime() );
 		}
 
 		[Fact]
