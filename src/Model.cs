@@ -113,18 +113,19 @@ namespace AppUpdate
 			string file_name;
 			file_name = file_dir + @"\birthcal.gz";
 
-			file_dir = file_dir + @"\birthcal.bin";
+			string file_nameBin;
+			file_nameBin = file_dir + @"\birthcal.bin";
 
 			createDatetime = File.GetCreationTime(file_name);
 			if (File.Exists(file_name))
 			{
-				UncompressFile(file_name, file_dir);
+				UncompressFile(file_name, file_nameBin);
 			}
 
 			BinaryFormatter bf = new BinaryFormatter();
 
 			System.IO.Stream stream = new System.IO.FileStream(
-				file_dir,
+				file_nameBin,
 				System.IO.FileMode.OpenOrCreate,
 				System.IO.FileAccess.Read,
 				System.IO.FileShare.Read);
@@ -183,9 +184,9 @@ namespace AppUpdate
 			stream.Close();
 			m_array.Sort();
 
-			if (File.Exists(file_dir))
+			if (File.Exists(file_nameBin))
 			{
-				File.Delete(file_dir); 
+				File.Delete(file_nameBin); 
 			}
 		}
 		
