@@ -24,8 +24,7 @@ namespace AppUpdate
 		}
 		public static String GetComputerName()
 		{
-			String computerName = SystemInformation.ComputerName;
-			return computerName;
+			return SystemInformation.ComputerName;
 		}
 	}
 }

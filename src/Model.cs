@@ -93,7 +93,7 @@ namespace AppUpdate
 				CompressionMode.Compress))
 			{
 				Console.WriteLine("Compressing {0} to {1}.", sourceFile.Name,
-					destFile.Name, false);
+					destFile.Name);
 
 					output.Write(buffer, 0, buffer.Length);
 			}
@@ -299,8 +299,8 @@ namespace AppUpdate
 			{
 				// first remove any generated repetition events
 				string id1 = ((Event)m_array[index]).Id;
-				string[] arr1 = Array.ConvertAll(id1.Split('-'), Convert.ToString);
-				string[] arr2 = Array.ConvertAll(a_event.Id.Split('-'), Convert.ToString);
+				string[] arr1 = id1.Split('-');
+				string[] arr2 = a_event.Id.Split('-');
 				if (arr1[0] == arr2[0] && arr1[1] == arr2[1])
 				{
 					m_array.RemoveAt(index);
