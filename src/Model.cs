@@ -227,7 +227,6 @@ namespace AppUpdate
 			}
 
 			sourceFile.Close();
-			destFile.Close();
 		}
 
 		public void EventAdd(Event a_event, bool a_do_sort)
