@@ -157,17 +157,17 @@ namespace AppUpdate
 		{
 			return m_repetition;
 		}
-		public void setRepetition( valRepetition aRep )
+		public void setRepetition( valRepetition a_repetition )
 		{
-			m_repetition = aRep;
+			m_repetition = a_repetition;
 		}
 		public valNotification getNotification()
 		{
 			return m_notification;
 		}
-		public void setNotification( valNotification aNot )
+		public void setNotification( valNotification a_notification )
 		{
-			m_notification = aNot;
+			m_notification = a_notification;
 		}
 		public EditStatus getStatus()
 		{

@@ -508,12 +508,12 @@ namespace AppUpdate
 			return event1;
 		}
 
-		public bool CheckNotification(Event e)
+		public bool CheckNotification(Event a_event)
 		{
 			int days = 0;
 			int hours = 0;
 			int mins = 0;
-			switch (e.getNotification())
+			switch (a_event.getNotification())
 			{
 				case valNotification.min15:
 					mins = 15;
@@ -540,7 +540,7 @@ namespace AppUpdate
 			// Time to care
 			System.TimeSpan timeDiff = new System.TimeSpan( days, hours, mins, 0, 0 );
 			DateTime now = DateTime.Now;
-			DateTime eventTime = e.GetDateTime();
+			DateTime eventTime = a_event.GetDateTime();
 	    
 			bool isNotification = (eventTime >= now && eventTime.Subtract(timeDiff) <= now);
 	    
